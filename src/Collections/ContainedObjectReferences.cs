@@ -1,0 +1,217 @@
+using System.Collections;
+using System.Collections.Generic;
+using torneTec.SystemDesk.Entities.EntityFoundation.Core;
+
+namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
+{
+    /// <summary>
+    /// Helping class to operate with Entities and their ObjectReferences
+    /// </summary>
+    /// <typeparam name="EntityType">Entity type, that is used as collection items</typeparam>
+    public class ContainedObjectReferences<EntityType> : IDictionary<EntityType, ObjectReference>
+        where EntityType : class, IBaseElement
+    {
+        #region IDictionary<EntityType,ObjectReference> Members
+
+        /// <summary>
+        /// Adds both directions; throws if the entity is already a key, and in that case the
+        /// reverse map is left unchanged.
+        /// </summary>
+        public void Add(EntityType key, ObjectReference value)
+        {
+            this.internalDictionary.Add(key, value);
+            // A reference already mapped to another entity is remapped to this one, so the reverse
+            // map keeps one entry per reference while the forward map may keep a stale entry for
+            // the old entity.
+            if (this.internalDictionary1.ContainsKey(value))
+            {
+                this.internalDictionary1.Remove(value);
+            }
+            this.internalDictionary1.Add(value, key);
+        }
+
+        public bool ContainsKey(EntityType key)
+        {
+            return this.internalDictionary.ContainsKey(key);
+        }
+
+        public ICollection<EntityType> Keys
+        {
+            get
+            {
+                return this.internalDictionary.Keys;
+            }
+        }
+
+        /// <summary>
+        /// Throws if the entity is not a key, because the value is read before anything is removed.
+        /// </summary>
+        public bool Remove(EntityType key)
+        {
+            ObjectReference value = this.internalDictionary[key];
+            bool result;
+
+            result = this.internalDictionary.Remove(key);
+            // The result comes only from the reverse map, so the forward removal's result is
+            // overwritten.
+            result = this.internalDictionary1.Remove(value);
+
+            return result;
+        }
+
+        public bool TryGetValue(EntityType key, out ObjectReference value)
+        {
+            return this.internalDictionary.TryGetValue(key, out value);
+        }
+
+        public ICollection<ObjectReference> Values
+        {
+            get
+            {
+                return this.internalDictionary.Values;
+            }
+        }
+
+        /// <summary>
+        /// Returns null for an unknown entity instead of throwing, so callers can test the result
+        /// directly.
+        /// </summary>
+        public ObjectReference this[EntityType key]
+        {
+            get
+            {
+                if (this.internalDictionary.ContainsKey(key))
+                {
+                    return this.internalDictionary[key];
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            // Setting one direction also sets the other, but the old reference of this entity
+            // stays in the reverse map.
+            set
+            {
+                this.internalDictionary[key] = value;
+                this.internalDictionary1[value] = key;
+            }
+        }
+
+        /// <summary>
+        /// Reverse lookup by reference; returns null when the reference is unknown.
+        /// </summary>
+        public EntityType this[ObjectReference objRef]
+        {
+            get
+            {
+                if (this.internalDictionary1.ContainsKey(objRef))
+                {
+                    return this.internalDictionary1[objRef];
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            set
+            {
+                this.internalDictionary1[objRef] = value;
+                this.internalDictionary[value] = objRef;
+            }
+        }
+
+        #endregion
+
+        #region ICollection<KeyValuePair<EntityType,ObjectReference>> Members
+
+        public void Add(KeyValuePair<EntityType, ObjectReference> item)
+        {
+            this.Add(item.Key, item.Value);
+        }
+
+        public void Clear()
+        {
+            this.internalDictionary.Clear();
+            this.internalDictionary1.Clear();
+        }
+
+        /// <summary>
+        /// The value is checked across the whole map, not against the value stored for this key.
+        /// </summary>
+        public bool Contains(KeyValuePair<EntityType, ObjectReference> item)
+        {
+            return (this.internalDictionary.ContainsKey(item.Key) && this.internalDictionary.ContainsValue(item.Value));
+        }
+
+        /// <summary>
+        /// The array must have room for Count items from arrayIndex on, or an index exception is
+        /// thrown.
+        /// </summary>
+        public void CopyTo(KeyValuePair<EntityType, ObjectReference>[] array, int arrayIndex)
+        {
+            IEnumerator<KeyValuePair<EntityType, ObjectReference>> enumerator =
+                this.internalDictionary.GetEnumerator();
+            int index = arrayIndex;
+            while (enumerator.MoveNext())
+            {
+                array[index] = enumerator.Current;
+                index++;
+            }
+        }
+
+        public int Count
+        {
+            get 
+            {
+                return this.internalDictionary.Count;
+            }
+        }
+
+        public bool IsReadOnly
+        {
+            get 
+            {
+                return false;
+            }
+        }
+
+        public bool Remove(KeyValuePair<EntityType, ObjectReference> item)
+        {
+            return this.Remove(item.Key);
+        }
+
+        #endregion
+
+        #region IEnumerable<KeyValuePair<EntityType,ObjectReference>> Members
+
+        public IEnumerator<KeyValuePair<EntityType, ObjectReference>> GetEnumerator()
+        {
+            return this.internalDictionary.GetEnumerator();
+        }
+
+        #endregion
+
+        #region IEnumerable Members
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return this.internalDictionary.GetEnumerator();
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Dictionary to link entities to their ObjectReferences
+        /// </summary>
+        private Dictionary<EntityType, ObjectReference>
+            internalDictionary = new Dictionary<EntityType, ObjectReference>();
+
+        /// <summary>
+        /// Dictionary to link ObjectReferences to their Entities
+        /// </summary>
+        private Dictionary<ObjectReference, EntityType>
+            internalDictionary1 = new Dictionary<ObjectReference, EntityType>();
+
+    }
+}
