@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using torneTec.SystemDesk.Core;
 using torneTec.SystemDesk.Entities.EntityFoundation.Core;
-using torneTec.SystemDesk.Entities.EntityFoundation.TreeNodes.CommandListeners;
 using torneTec.SystemDesk.Components;
 using DevExpress.XtraTreeList.Nodes;
 

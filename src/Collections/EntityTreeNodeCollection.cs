@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using torneTec.SystemDesk.Components;
-using torneTec.SystemDesk.Components.DialogManager;
 using torneTec.SystemDesk.Entities.EntityFoundation.Core;
-using torneTec.SystemDesk.Kernel.Utilities;
 using DevExpress.XtraTreeList.Nodes;
 
 namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections

@@ -298,11 +298,11 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                     // EntityListChangedEventArgs; any other ListChangedEventArgs yields null here.
                     switch (entityListChangedEventArgs.EntityListChangedType)
                     {
-                        case (EntityListChangedType.DepthOfUsageConflictsValidated):
-                        case (EntityListChangedType.ElementRemoved):
                         case (EntityListChangedType.ItemDeleted):
-                        case (EntityListChangedType.UseCaseConflictsDeleted):
-                        case (EntityListChangedType.UseCaseConflictsValidated):
+                        case (EntityListChangedType.ItemsDeleted):
+                        case (EntityListChangedType.Cleared):
+                        case (EntityListChangedType.ItemReplaced):
+                        case (EntityListChangedType.ItemsReplaced):
                             IEnumerator entityList = entityListChangedEventArgs.RemovedEntityList.GetEnumerator();
                             // The filtered list is updated before the nodes are removed so that
                             // both stay consistent when a later rebuild runs.
@@ -327,8 +327,8 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 }
                             }
                             break;
-                        case (EntityListChangedType.ImportTask):
-                        case (EntityListChangedType.ScaldingFactorAdapted):
+                        case (EntityListChangedType.ItemAdded):
+                        case (EntityListChangedType.ItemsAdded):
                             UpdateFilteredSourceCollection(entityListChangedEventArgs.NewEntityList, null);
                             IEnumerator addedEntityList = entityListChangedEventArgs.NewEntityList.GetEnumerator();
 
@@ -359,7 +359,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 }
                             }
                             break;
-                        case (EntityListChangedType.ItemAdded):
+                        case (EntityListChangedType.ItemInserted):
                             // UpdateFilteredSourceCollection already inserts the entity into the
                             // filtered list when it passes the filter, and the branches below add
                             // or insert it a second time.
@@ -409,8 +409,8 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 }
                             }
                             break;
-                        case (EntityListChangedType.ItemUp):
-                        case (EntityListChangedType.ItemDown):
+                        case (EntityListChangedType.ItemMoved):
+                        case (EntityListChangedType.ItemsMoved):
                             // A move with the same old and new index changes nothing and is
                             // ignored.
                             if (entityListChangedEventArgs.NewIndex != entityListChangedEventArgs.OldIndex)

@@ -8,14 +8,8 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
 	/// which are represented by nodes in the tree view. Their lifetime is, therefore,  
 	/// usually linked to a project. 
     /// </summary> 
-     public interface ITreeNodeCollection
+     public partial interface ITreeNodeCollection
     {
-    
-        /// <summary>
-        /// Removes the passed tree node in the collection of the tree nodes.
-        /// </summary>
-        /// <param name="tn">Tree node.</param>
-        void RemoveTreeNode(EntityTreeNodeBase tn);
 
         /// <summary> 
         /// Gets or sets the property for the state of changing the order of the child tree nodes  

@@ -7,7 +7,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
     /// Interface provides the functionality needed to connect and synchronize the underlying collection and the
     /// tree view.
     /// </summary>
-    public interface ITreeNodeCollection : IDragableTreeNode
+    public partial interface ITreeNodeCollection : IDragableTreeNode
     {
         /// <summary>
         /// Returns the <c>DevExpress.XtraTreeList.Nodes.TreeListNodes</c> of the owner.

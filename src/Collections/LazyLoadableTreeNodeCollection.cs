@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 
 using torneTec.SystemDesk.Core;
-using torneTec.SystemDesk.Entities.EntityFoundation.TreeNodes.Dialog;
 using torneTec.SystemDesk.Entities.EntityFoundation.TreeNodes.Messages;
 
 using torneTec.SystemDesk.Entities.EntityFoundation.Core;
@@ -57,9 +56,15 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
         /// Adds the specified entity to the TreeNodeCollection and creates the corresponding
         /// SD entities like links and calibrations. No synchronize is done!
         /// </summary>
-        protected abstract TreeNodeType AddTreeNodeForEntityWithoutSynchronize(EntityType entity);
+        protected virtual TreeNodeType AddTreeNodeForEntityWithoutSynchronize(EntityType entity)
+        {
+            return CreateTreeNodeForEntity(treeNodeTypeList.Count, entity);
+        }
 
-        protected abstract TreeNodeType InsertTreeNodeForEntityWithoutSynchronize(int index, EntityType entity);
+        protected virtual TreeNodeType InsertTreeNodeForEntityWithoutSynchronize(int index, EntityType entity)
+        {
+            return CreateTreeNodeForEntity(index, entity);
+        }
 
         /// <summary>
         /// Removes the specified tn from the TreeNodeCollection and deletes the corresponding
@@ -237,6 +242,23 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
         protected virtual TreeNodeType InsertTreeNodeForEntity(int index, EntityType entity)
         {
             return InsertTreeNodeForEntityWithoutSynchronize(index, entity);
+        }
+
+        /// <summary>
+        /// Creates the node of the entity under the collection parent node, at the given index of
+        /// this collection's nodes. An entry already in ContainedTreeNodes, e.g. a null
+        /// placeholder, gets the node.
+        /// </summary>
+        private TreeNodeType CreateTreeNodeForEntity(int index, EntityType entity)
+        {
+            TreeListNodes parentNodes = this.collectionParentTreeNode.Nodes;
+            TreeNodeType tn = (TreeNodeType)Activator.CreateInstance(typeof(TreeNodeType), parentNodes.Count, parentNodes);
+            tn.TreeNodeCollection = this;
+            tn.Entity = entity;
+            treeNodeTypeList.Insert(index, tn);
+            containedTreeNodes[entity] = tn;
+            AddToCollectionParentNodesCollection(tn, index);
+            return tn;
         }
 
         protected void GetNodesIndex(ref int index)

@@ -418,6 +418,29 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             }
         }
 
+        protected override TreeNodeType AddTreeNodeForEntityWithoutSynchronize(EntityType entity)
+        {
+            return this.AttachDeleteEventHandler(base.AddTreeNodeForEntityWithoutSynchronize(entity));
+        }
+
+        protected override TreeNodeType InsertTreeNodeForEntityWithoutSynchronize(int index, EntityType entity)
+        {
+            return this.AttachDeleteEventHandler(base.InsertTreeNodeForEntityWithoutSynchronize(index, entity));
+        }
+
+        /// <summary>
+        /// Gives a created node DeleteEventHandler when AutomaticallyAttachToDeleteEventHandler is
+        /// set; RemoveTreeNode detaches it again.
+        /// </summary>
+        private TreeNodeType AttachDeleteEventHandler(TreeNodeType treeNode)
+        {
+            if (this.automaticallyAttachToDeleteEventHandler && treeNode != null)
+            {
+                treeNode.AttachToDeleteEventHandler(this.DeleteEventHandler);
+            }
+            return treeNode;
+        }
+
         protected override void RemoveTreeNode(TreeNodeType tn)
         {
             // Unhooks commands and the delete handler before removal, so the node no longer calls

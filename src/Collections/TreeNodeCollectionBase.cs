@@ -183,11 +183,11 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                 {
                     switch (entityListChangedEventArgs.EntityListChangedType)
                     {
-                        case EntityListChangedType.Nothing:
-                        case EntityListChangedType.RemoveEntity:
-                        case EntityListChangedType.Clear:
-                        case EntityListChangedType.CollectionReInitialised:
-                        case EntityListChangedType.BeforeCallClassRemoveComposeComponent:
+                        case EntityListChangedType.ItemDeleted:
+                        case EntityListChangedType.ItemsDeleted:
+                        case EntityListChangedType.Cleared:
+                        case EntityListChangedType.ItemReplaced:
+                        case EntityListChangedType.ItemsReplaced:
                             // All removal-like change types are handled the same way. Entities
                             // listed as removed lose their node, or their null placeholder entry.
                             foreach (object removedItem in (entityListChangedEventArgs.RemovedEntityList))
@@ -205,8 +205,8 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 }
                             }
                             break;
-                        case EntityListChangedType.AppendEntity:
-                        case EntityListChangedType.AppendComposeComponent:
+                        case EntityListChangedType.ItemAdded:
+                        case EntityListChangedType.ItemsAdded:
                             {
                                 IEnumerator enumer = entityListChangedEventArgs.NewEntityList.GetEnumerator();
                                 EntityTreeNodeBase parentNode = CollectionParentTreeNode;
@@ -232,7 +232,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 }
                                 break;
                             }
-                        case EntityListChangedType.InsertEntity:
+                        case EntityListChangedType.ItemInserted:
                             {
                                 EntityTreeNodeBase parentNode = CollectionParentTreeNode;
                                 if (parentNode == null)
@@ -270,8 +270,8 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 }
                                 break;
                             }
-                        case EntityListChangedType.MoveUpEntity:
-                        case EntityListChangedType.MoveDownEntity:
+                        case EntityListChangedType.ItemMoved:
+                        case EntityListChangedType.ItemsMoved:
                             if (e.NewIndex != e.OldIndex)
                             {
 
@@ -295,7 +295,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 }
                             }
                             break;
-                        case EntityListChangedType.ItemChanged:
+                        case EntityListChangedType.Reset:
                             EntityTreeNodeBase parentEntityTreeNode = CollectionParentTreeNode;
                             bool doSynchIntern = (TreeNodeTypeList.Count == 0 || (parentEntityTreeNode != null && parentEntityTreeNode.AllParentEntityTreeNodesAreExpanded));
                             // An edited item triggers a full resynchronize while visible.
