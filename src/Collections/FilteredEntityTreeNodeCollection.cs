@@ -360,9 +360,9 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                             }
                             break;
                         case (EntityListChangedType.ItemInserted):
-                            // UpdateFilteredSourceCollection already inserts the entity into the
-                            // filtered list when it passes the filter, and the branches below add
-                            // or insert it a second time.
+                            // UpdateFilteredSourceCollection inserts the entity into the filtered
+                            // list when it passes the filter; its node goes to the same place among
+                            // the filtered nodes.
                             UpdateFilteredSourceCollection(new ArrayList() { entityListChangedEventArgs.NewEntity as EntityType }, null);
                             EntityTreeNodeBase csCurrentParent = CollectionParentTreeNode;
                             if ((null == entityFilter) || entityFilter(entityListChangedEventArgs.NewEntity as EntityType))
@@ -370,15 +370,13 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 if (null == csCurrentParent)
                                 {
                                     // A NewIndex of -1 means no position was given, so the node
-                                    // and entity are appended at the end.
+                                    // is appended at the end.
                                     if (entityListChangedEventArgs.NewIndex == -1)
                                     {
                                         AddTreeNodeForEntity(entityListChangedEventArgs.NewEntity as EntityType);
-                                        filteredSourceCollection.Add(entityListChangedEventArgs.NewEntity as EntityType);
                                     } else
                                     {
-                                        InsertTreeNodeForEntity(entityListChangedEventArgs.NewIndex, entityListChangedEventArgs.NewEntity as EntityType);
-                                        filteredSourceCollection.Insert(entityListChangedEventArgs.NewIndex, entityListChangedEventArgs.NewEntity as EntityType);
+                                        InsertTreeNodeForEntity(filteredSourceCollection.IndexOf(entityListChangedEventArgs.NewEntity as EntityType), entityListChangedEventArgs.NewEntity as EntityType);
                                     }
                                 }
                                 else
@@ -388,12 +386,10 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                         if (entityListChangedEventArgs.NewIndex == -1)
                                         {
                                             AddTreeNodeForEntity(entityListChangedEventArgs.NewEntity as EntityType);
-                                            filteredSourceCollection.Add(entityListChangedEventArgs.NewEntity as EntityType);
                                         }
                                         else
                                         {
-                                            InsertTreeNodeForEntity(entityListChangedEventArgs.NewIndex, entityListChangedEventArgs.NewEntity as EntityType);
-                                            filteredSourceCollection.Insert(entityListChangedEventArgs.NewIndex, entityListChangedEventArgs.NewEntity as EntityType);
+                                            InsertTreeNodeForEntity(filteredSourceCollection.IndexOf(entityListChangedEventArgs.NewEntity as EntityType), entityListChangedEventArgs.NewEntity as EntityType);
                                         }
                                     }
                                     else
@@ -445,13 +441,18 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 filteredSourceCollection = sourceCollection;
                             }
                             EntityTreeNodeBase defCurParent = CollectionParentTreeNode;
-                            // When the branch is visible, ContainedTreeNodes is cleared so every
-                            // node is recreated in the forced rebuild; when it is collapsed, only
-                            // WasChanged is set and the rebuild waits for expansion.
+                            // When the branch is visible, its nodes are removed and
+                            // ContainedTreeNodes is cleared so every node is recreated in the
+                            // forced rebuild; when it is collapsed, only WasChanged is set and the
+                            // rebuild waits for expansion.
                             bool sortekk2 = TreeNodeTypeList.Count == 0 || (defCurParent != null && defCurParent.AllParentEntityTreeNodesAreExpanded);
                             if (sortekk2)
                             {
                                 WasChanged = true;
+                                foreach (TreeNodeType tn in TreeNodeTypeList.ToArray())
+                                {
+                                    RemoveTreeNode(tn);
+                                }
                                 ContainedTreeNodes.Clear();
                                 this.SynchronizeInternal(default(EntityType), true);
                             }
@@ -492,9 +493,9 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
 
         private void UpdateFilteredSourceCollection(IEnumerable addedEntities, IEnumerable removedEntities)
         {
-            // A null filtered list means no source is attached, so there is nothing to keep in
-            // step.
-            if (filteredSourceCollection == null)
+            // A null filtered list means no source is attached, and without a filter the
+            // filtered list is the source list itself, so there is nothing to keep in step.
+            if (filteredSourceCollection == null || filteredSourceCollection == sourceCollection)
             {
                 return;
             }
