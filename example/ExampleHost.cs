@@ -54,7 +54,7 @@ namespace torneTec.SystemDesk.Example
         public override void OnGetDefaultGuiCommand(object sender, IDefaultGuiCommands defaultGuiCommands, object contextObject)
         {
             base.OnGetDefaultGuiCommand(sender, defaultGuiCommands, contextObject);
-            GuiCommand edit = new GuiCommand("EditElementGuiCommand", "Edit", null, null, 0, null, Keys.None);
+            GuiCommand edit = new GuiCommand("Edit", null, null, Keys.None);
             edit.PrimaryEventHandler += (commandSender, e) => this.SelectAndEdit();
             defaultGuiCommands.DefaultGuiCommand = edit;
         }

@@ -4,10 +4,6 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation
     {
         private string name;
 
-        public NamedEntity()
-        {
-        }
-
         public NamedEntity(string name)
         {
             this.name = name;

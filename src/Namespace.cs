@@ -10,10 +10,6 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation
     {
         private readonly EntityList<INamedEntity> elements = new EntityList<INamedEntity>();
 
-        public Namespace()
-        {
-        }
-
         public Namespace(string name)
             : base(name)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Windows.Forms;
 using torneTec.SystemDesk.Components;
 using torneTec.SystemDesk.Entities.EntityFoundation;
 using torneTec.SystemDesk.Entities.EntityFoundation.Collections;
@@ -44,6 +45,7 @@ namespace torneTec.SystemDesk.Tests
 
             Assert.Equal(new[] { "Engine", "Wheel", "Brake" }, Texts(this.Host.ElementsNode));
             Assert.Contains(this.LogLines, line => line.StartsWith("TreeNode aufklappen (") && line.Contains("Elements") && line.EndsWith(" ms"));
+            Assert.False(this.Host.TreeList.IsUpdating);
         }
 
         [Fact]
@@ -216,6 +218,7 @@ namespace torneTec.SystemDesk.Tests
             Assert.Null(node.TreeList);
             Assert.Null(node.Tag);
             Assert.Null(this.Host.BarKeeper.GuiCommands.CreateOrGetContextCommand("EditDeleteGuiCommand", null, null, null, 0, null, 0).Tag);
+            Assert.False(this.Host.TreeList.IsUpdating);
         }
 
         [Fact]
@@ -224,7 +227,7 @@ namespace torneTec.SystemDesk.Tests
             this.ExpandAll();
             ElementTreeNode stray = new ElementTreeNode(9, this.Host.ElementsNode.Nodes);
             stray.Entity = new Element("Stray", this.Model);
-            GuiCommand delete = new GuiCommand("Delete", null, null, null, 0, null, 0) { Tag = stray };
+            GuiCommand delete = new GuiCommand("Delete", null, null, Keys.None) { Tag = stray };
 
             this.Host.Elements.DeleteEventHandler(delete, EventArgs.Empty);
 

@@ -82,7 +82,7 @@ namespace torneTec.SystemDesk.Tests
             Assert.False(this.Wheel.CheckSetName(" "));
             Assert.False(this.Wheel.CheckSetName(null));
             Assert.True(this.Wheel.CheckSetName("Wheel"));
-            Assert.True(new NamedEntity().CheckSetName(null));
+            Assert.True(new NamedEntity(null).CheckSetName(null));
 
             Assert.False(this.Wheel.TrySetName(" "));
             Assert.Equal("Wheel", this.Wheel.Name);

@@ -40,13 +40,10 @@ namespace torneTec.SystemDesk.Components
     {
         private bool enabled = true;
 
-        public GuiCommand(string name, string text, string toolTip, string description, int id, Image image, Keys keys)
+        public GuiCommand(string text, string toolTip, Image image, Keys keys)
         {
-            this.Name = name;
             this.Text = text;
             this.ToolTip = toolTip;
-            this.Description = description;
-            this.Id = id;
             this.Image = image;
             this.Keys = keys;
         }
@@ -55,15 +52,9 @@ namespace torneTec.SystemDesk.Components
 
         public event EventHandler EnabledChanged;
 
-        public string Name { get; private set; }
-
         public string Text { get; private set; }
 
         public string ToolTip { get; private set; }
-
-        public string Description { get; private set; }
-
-        public int Id { get; private set; }
 
         public Image Image { get; private set; }
 
@@ -110,7 +101,7 @@ namespace torneTec.SystemDesk.Components
             IGuiCommand command;
             if (!this.commands.TryGetValue(name, out command))
             {
-                command = new GuiCommand(name, text, toolTip, description, id, image, keys);
+                command = new GuiCommand(text, toolTip, image, keys);
                 this.commands.Add(name, command);
             }
             return command;
