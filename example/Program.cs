@@ -37,10 +37,14 @@ namespace torneTec.SystemDesk.Example
             host.ReferencesNode.Expand();
             Print(host, "expanded");
 
+            EntityTreeNodeBase wheelNode = ExampleHost.NodeOf(host.ElementsNode, wheel);
+            Console.WriteLine("path of 'Wheel': " + wheelNode.Path + ", bounds: " + wheelNode.Bounds);
+
             host.Elements.AddEventHandler(host, EventArgs.Empty);
             Print(host, "added an element, its editor is open: " + host.TreeList.EditingNode.GetDisplayText(0));
+            Console.WriteLine("adding another 'NewElement':");
+            host.Elements.AddEventHandler(host, EventArgs.Empty);
 
-            EntityTreeNodeBase wheelNode = ExampleHost.NodeOf(host.ElementsNode, wheel);
             host.RunMenuItem(wheelNode, "RenameMenuItem");
             Console.WriteLine("rename 'Wheel' to '': " + host.EditLabel(wheelNode, string.Empty));
             Console.WriteLine("rename 'Wheel' to 'Tyre': " + host.EditLabel(wheelNode, "Tyre"));
@@ -66,6 +70,13 @@ namespace torneTec.SystemDesk.Example
                 Console.WriteLine("  " + item.Text + (item.Enabled ? string.Empty : " (disabled)"));
             }
             host.CloseContextMenu(engineNode, items);
+
+            host.RunMenuItem(engineNode, "LocateInPackageManagerMenuItem");
+            Console.WriteLine("package view selected: " + ((Namespace)host.ProjectManager.Projects.SelectedPackageGroup).Name);
+            host.RunMenuItem(ExampleHost.NodeOf(host.ReferencesNode, brake), "LocateDefinitionContextMenuItem");
+            Console.WriteLine("project explorer selected: " + ((Element)host.ProjectManager.Projects.SelectedInProjectExplorer).Name);
+            host.RunMenuItem(engineNode, "HelpMenuItem");
+            Console.WriteLine("help page shown: " + HelpManager.ShownPage);
 
             host.DoubleClick(engineNode);
             Console.WriteLine("double click on 'Engine' opened the editor on: " + host.TreeList.EditingNode.GetDisplayText(0));

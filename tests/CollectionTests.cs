@@ -155,6 +155,8 @@ namespace torneTec.SystemDesk.Tests
             Assert.Equal(new[] { "Engine", "Seat", "Wheel" }, Texts(this.Host.ReferencesNode));
             this.ReferenceNode(this.Wheel).MoveUp();
             Assert.Equal(new[] { "Engine", "Wheel", "Seat" }, Texts(this.Host.ReferencesNode));
+            this.Engine.References.Sort((left, right) => string.CompareOrdinal(((Element)right.Target).Name, ((Element)left.Target).Name));
+            Assert.Equal(new[] { "Wheel", "Seat", "Engine" }, Texts(this.Host.ReferencesNode));
         }
 
         [Fact]
