@@ -124,6 +124,10 @@ namespace torneTec.SystemDesk.Tests
 
             this.Model.SortChilds();
             Assert.Equal(new[] { "Brake", "Door", "Seat", "Wheel2", "Wheel3" }, Texts(filtered.CollectionParentTreeNode));
+
+            // A move reaches the filtered list; the nodes of a filtered subtree keep their places.
+            this.Model.Elements.Move(0, 5);
+            Assert.Equal(new[] { "Door", "Seat", "Wheel2", "Wheel3", "Brake" }, filtered.FilteredSourceCollection.Select(element => element.Name));
         }
 
         [Fact]

@@ -411,6 +411,9 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                             // ignored.
                             if (entityListChangedEventArgs.NewIndex != entityListChangedEventArgs.OldIndex)
                             {
+                                // The moved entities leave the filtered list and come back at
+                                // their new places.
+                                UpdateFilteredSourceCollection(null, entityListChangedEventArgs.NewEntityList);
                                 UpdateFilteredSourceCollection(entityListChangedEventArgs.NewEntityList, null);
                                 entityList = entityListChangedEventArgs.NewEntityList.GetEnumerator();
 
