@@ -203,7 +203,7 @@ namespace DevExpress.XtraTreeList
             foreach (TreeListNode node in this.treeList.ViewInfo.RowsInfo.VisibleNodes())
             {
                 int textWidth = TextRenderer.MeasureText(node.GetDisplayText(this.index), this.treeList.Font).Width;
-                width = Math.Max(width, this.treeList.ViewInfo.RowsInfo[node].DataBounds.Left + textWidth);
+                width = Math.Max(width, TreeListRowsInfo.DataLeft(node) + textWidth);
             }
             this.Width = width;
         }

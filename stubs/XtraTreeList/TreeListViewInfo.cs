@@ -44,7 +44,7 @@ namespace DevExpress.XtraTreeList
                     if (visibleNode == node)
                     {
                         int top = ColumnPanelHeight + row * RowHeight;
-                        int dataLeft = node.Level * LevelIndent + ImageWidth;
+                        int dataLeft = DataLeft(node);
                         return new RowInfo(
                             new Rectangle(0, top, this.treeList.Width, RowHeight),
                             new Rectangle(dataLeft, top, System.Math.Max(0, this.treeList.Width - dataLeft), RowHeight),
@@ -74,6 +74,14 @@ namespace DevExpress.XtraTreeList
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Where a node's data starts in its row: indented by its level, after the image.
+        /// </summary>
+        internal static int DataLeft(TreeListNode node)
+        {
+            return node.Level * LevelIndent + ImageWidth;
         }
 
         internal IEnumerable<TreeListNode> VisibleNodes()
