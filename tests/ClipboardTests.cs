@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraTreeList;
 using torneTec.SystemDesk.Components;
@@ -119,7 +120,7 @@ namespace torneTec.SystemDesk.Tests
         }
 
         [Fact]
-        public void DragData_CarriesTheEntityUnderTheDraggedEntityAndTypeFormats_AndItsText()
+        public void DragData_CarriesTheEntityUnderTheDraggedEntityAndTypeFormats_AndItsText_AndACollectionCarriesAllItsNodes()
         {
             this.ExpandAll();
 
@@ -128,6 +129,9 @@ namespace torneTec.SystemDesk.Tests
             Assert.Same(this.Wheel, data.GetData(EntityTreeNodeBase.DraggedEntityCF));
             Assert.Same(this.Wheel, data.GetData("CF_" + typeof(Element).FullName));
             Assert.Equal("Wheel", data.GetText());
+
+            DataObject[] all = (DataObject[])this.Host.Elements.GetDataObject().GetData("CF_Multiple");
+            Assert.Equal(new[] { "Engine", "Wheel", "Brake" }, all.Select(node => node.GetText()));
         }
 
         [Fact]

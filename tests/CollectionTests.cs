@@ -136,12 +136,69 @@ namespace torneTec.SystemDesk.Tests
             FilteredEntityTreeNodeCollection<ElementTreeNode, INamedEntity> filtered = this.AddFilteredCollection(element => element.Name != "Wheel");
 
             filtered.EntityFilter = null;
-            filtered.SynchronizeFilterSourceCollection();
+            Assert.Equal(new[] { "Engine", "Wheel", "Brake" }, Texts(filtered.CollectionParentTreeNode));
+
             this.AddElement("Seat");
             this.Model.Elements.Insert(0, new Element("Door", this.Model));
 
             Assert.Equal(new[] { "Door", "Engine", "Wheel", "Brake", "Seat" }, this.Model.Elements.Select(element => element.Name));
             Assert.Equal(new[] { "Door", "Engine", "Wheel", "Brake", "Seat" }, Texts(filtered.CollectionParentTreeNode));
+        }
+
+        [Fact]
+        public void FilteredCollection_NotYetPlaced_KeepsItsFilteredListInStepWithTheList()
+        {
+            FilteredEntityTreeNodeCollection<ElementTreeNode, INamedEntity> filtered =
+                new FilteredEntityTreeNodeCollection<ElementTreeNode, INamedEntity>(element => element.Name != "Wheel") { LazyLoading = true };
+            filtered.SourceCollection = this.Model.Elements;
+
+            this.AddElement("Seat");
+            this.Model.Elements.Remove(this.Engine);
+            CollectionParentTreeNode<ElementTreeNode, INamedEntity> parent = this.Place(filtered, "Filtered");
+            this.Host.Root.Expand();
+            parent.Expand();
+
+            Assert.Equal(new[] { "Brake", "Seat" }, filtered.FilteredSourceCollection.Select(element => element.Name));
+            Assert.Equal(new[] { "Brake", "Seat" }, Texts(parent));
+        }
+
+        [Fact]
+        public void CollectionsNotYetPlaced_TakeAnotherList_AndShowItOncePlaced()
+        {
+            EntityTreeNodeCollection<ElementTreeNode, INamedEntity> elements = new EntityTreeNodeCollection<ElementTreeNode, INamedEntity> { LazyLoading = true };
+            elements.SourceCollection = new EntityList<INamedEntity> { new Element("Seat", this.Model) };
+            elements.SourceCollection = this.Model.Elements;
+            ObjectReferenceTreeNodeCollection<ObjectReferenceTreeNode<Element>, Element> references =
+                new ObjectReferenceTreeNodeCollection<ObjectReferenceTreeNode<Element>, Element> { LazyLoading = true };
+            references.SourceCollection = new ObjectReferenceList<ObjectReference> { new ObjectReference(this.Engine) };
+            references.SourceCollection = this.Engine.References;
+
+            CollectionParentTreeNode<ElementTreeNode, INamedEntity> parts = this.Place(elements, "Parts");
+            CollectionParentTreeNode<ObjectReferenceTreeNode<Element>, Element> links = this.Place(references, "Links");
+            this.Host.Root.Expand();
+            parts.Expand();
+            links.Expand();
+
+            Assert.Equal(new[] { "Engine", "Wheel", "Brake" }, Texts(parts));
+            Assert.Equal(new[] { "Wheel", "Brake" }, Texts(links));
+        }
+
+        [Fact]
+        public void ContainedObjectReferences_SettingAPair_DropsTheOldPairsOfTheEntityAndOfTheReference()
+        {
+            ContainedObjectReferences<Element> map = new ContainedObjectReferences<Element>();
+            ObjectReference first = new ObjectReference(this.Wheel);
+            ObjectReference second = new ObjectReference(this.Wheel);
+
+            map[this.Wheel] = first;
+            map[this.Wheel] = second;
+            Assert.Null(map[first]);
+            Assert.Same(this.Wheel, map[second]);
+
+            map[second] = this.Brake;
+            Assert.Null(map[this.Wheel]);
+            Assert.Same(second, map[this.Brake]);
+            Assert.Single(map);
         }
 
         [Fact]
@@ -300,15 +357,26 @@ namespace torneTec.SystemDesk.Tests
         {
             FilteredEntityTreeNodeCollection<ElementTreeNode, INamedEntity> filtered =
                 new FilteredEntityTreeNodeCollection<ElementTreeNode, INamedEntity>(entity => filter(entity));
-            CollectionParentTreeNode<ElementTreeNode, INamedEntity> parent =
-                new CollectionParentTreeNode<ElementTreeNode, INamedEntity>(3, this.Host.Root.Nodes, filtered);
-            parent.Text = "Filtered";
-            filtered.CollectionParentTreeNode = parent;
-            filtered.Owner = this.Host.Root;
+            CollectionParentTreeNode<ElementTreeNode, INamedEntity> parent = this.Place(filtered, "Filtered");
             filtered.SourceCollection = this.Model.Elements;
             this.Host.Root.Expand();
             parent.Expand();
             return filtered;
+        }
+
+        /// <summary>
+        /// Puts the collection under a new parent node below the root, as the host does.
+        /// </summary>
+        private CollectionParentTreeNode<TreeNodeType, EntityType> Place<TreeNodeType, EntityType>(LazyLoadableTreeNodeCollection<TreeNodeType, EntityType> collection, string text)
+            where TreeNodeType : EntityTreeNode<EntityType>
+            where EntityType : class, IBaseElement
+        {
+            CollectionParentTreeNode<TreeNodeType, EntityType> parent =
+                new CollectionParentTreeNode<TreeNodeType, EntityType>(3, this.Host.Root.Nodes, collection);
+            parent.Text = text;
+            collection.CollectionParentTreeNode = parent;
+            collection.Owner = this.Host.Root;
+            return parent;
         }
     }
 }

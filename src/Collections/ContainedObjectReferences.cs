@@ -52,9 +52,13 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             bool result;
 
             result = this.internalDictionary.Remove(key);
-            // The result comes only from the reverse map, so the forward removal's result is
-            // overwritten.
-            result = this.internalDictionary1.Remove(value);
+            // The reverse entry goes only while it still points to this entity, so a reference
+            // remapped to another entity keeps that entity's entry.
+            EntityType mappedEntity;
+            if (this.internalDictionary1.TryGetValue(value, out mappedEntity) && mappedEntity.Equals(key))
+            {
+                result = this.internalDictionary1.Remove(value);
+            }
 
             return result;
         }
@@ -89,10 +93,11 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                     return null;
                 }
             }
-            // Setting one direction also sets the other, but the old reference of this entity
-            // stays in the reverse map.
+            // Setting one direction also sets the other; the old pairs of the entity and of the
+            // reference leave both maps first.
             set
             {
+                this.RemoveOldPairs(key, value);
                 this.internalDictionary[key] = value;
                 this.internalDictionary1[value] = key;
             }
@@ -116,12 +121,28 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             }
             set
             {
+                this.RemoveOldPairs(value, objRef);
                 this.internalDictionary1[objRef] = value;
                 this.internalDictionary[value] = objRef;
             }
         }
 
         #endregion
+
+        /// <summary>
+        /// Removes the pair of the entity and the pair of the reference, where there are such.
+        /// </summary>
+        private void RemoveOldPairs(EntityType key, ObjectReference value)
+        {
+            if (this.internalDictionary.ContainsKey(key))
+            {
+                this.Remove(key);
+            }
+            if (this.internalDictionary1.ContainsKey(value))
+            {
+                this.Remove(this.internalDictionary1[value]);
+            }
+        }
 
         #region ICollection<KeyValuePair<EntityType,ObjectReference>> Members
 
@@ -137,11 +158,11 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
         }
 
         /// <summary>
-        /// The value is checked across the whole map, not against the value stored for this key.
+        /// The value is checked against the value stored for this key.
         /// </summary>
         public bool Contains(KeyValuePair<EntityType, ObjectReference> item)
         {
-            return (this.internalDictionary.ContainsKey(item.Key) && this.internalDictionary.ContainsValue(item.Value));
+            return ((ICollection<KeyValuePair<EntityType, ObjectReference>>)this.internalDictionary).Contains(item);
         }
 
         /// <summary>

@@ -39,12 +39,17 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                 {
                     entityFilter = value;
                 }
-                // Clearing the filter makes the filtered list the source list again without a
-                // rebuild; setting a filter recomputes the list and, through
-                // SynchronizeFilterSourceCollection, forces a rebuild.
+                // Clearing the filter makes the filtered list the source list again, and a rebuild
+                // under the parent node brings back the entities the old filter hid; setting a
+                // filter recomputes the list and, through SynchronizeFilterSourceCollection,
+                // forces a rebuild.
                 if (value == null)
                 {
                     filteredSourceCollection = sourceCollection;
+                    if (sourceCollection != null && CollectionParentTreeNode != null)
+                    {
+                        SynchronizeFilterSourceCollection();
+                    }
                 }
                 else
                 {
@@ -81,7 +86,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                 // new one is bound.
                 if (sourceCollection != null)
                 {
-                    if (CollectionParentTreeNode.TreeView != null)
+                    if (CollectionParentTreeNode != null && CollectionParentTreeNode.TreeView != null)
                     {
                         this.CollectionParentTreeNode.Collapse();
                     }
@@ -473,6 +478,16 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                         treelist.EndUpdate();
                     }
                 }
+            }
+            else
+            {
+                // With no parent node there are no nodes to update; the filtered list is computed
+                // anew, and the first synchronize under a parent node builds the nodes from it.
+                if (entityFilter != null)
+                {
+                    filteredSourceCollection = new List<EntityType>(sourceCollection.Where((entity) => entityFilter(entity)));
+                }
+                WasChanged = true;
             }
         }
 

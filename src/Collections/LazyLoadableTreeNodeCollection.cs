@@ -339,13 +339,14 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
         public virtual DataObject GetDataObject()
         {
             DataObject dataObject = new DataObject();
+            List<DataObject> dataObjects = new List<DataObject>();
 
             foreach (TreeNodeType tn in treeNodeTypeList)
             {
-                // Each item uses the same "CF_Multiple" key, so SetData is given the same format
-                // again on every pass.
-                dataObject.SetData("CF_Multiple", tn.GetDataObject());
+                dataObjects.Add(tn.GetDataObject());
             }
+            // "CF_Multiple" holds the data objects of all the nodes, in their order.
+            dataObject.SetData("CF_Multiple", dataObjects.ToArray());
             return dataObject;
         }
         /// <summary>

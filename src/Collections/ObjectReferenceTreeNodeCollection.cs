@@ -82,9 +82,9 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             {
                 if (this.sourceCollection != null)
                 {
-                    // Collapses only when the node is in a tree; a detached node has no view to
-                    // collapse.
-                    if (this.CollectionParentTreeNode.TreeView != null)
+                    // Collapses only when there is a parent node in a tree; a collection not yet
+                    // placed, or a detached node, has no view to collapse.
+                    if (this.CollectionParentTreeNode != null && this.CollectionParentTreeNode.TreeView != null)
                     {
                         this.CollectionParentTreeNode.Collapse();
                     }

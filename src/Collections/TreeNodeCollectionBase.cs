@@ -65,7 +65,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                 if (sourceCollection != null)
                 {
 
-                    if (CollectionParentTreeNode.TreeView != null)
+                    if (CollectionParentTreeNode != null && CollectionParentTreeNode.TreeView != null)
                     {
                         CollectionParentTreeNode.Collapse();
                     }
