@@ -491,9 +491,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Core
                         this.deleteGuiCommand = BarKeeper.GuiCommands.CreateOrGetContextCommand
                             ("EditDeleteGuiCommand", Resources.Delete, Resources.DeleteToolTip,
                             Resources.DeleteDescription, 23, Resources._032803_16_I0,
-                            (System.Windows.Forms.Keys.RButton | System.Windows.Forms.Keys.MButton |
-                             System.Windows.Forms.Keys.Back | System.Windows.Forms.Keys.Space |
-                             System.Windows.Forms.Keys.Shift));
+                            System.Windows.Forms.Keys.Delete | System.Windows.Forms.Keys.Shift);
                     }
 
                     // add event handlers ...
