@@ -23,11 +23,11 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             // A reference already mapped to another entity is remapped to this one, so the reverse
             // map keeps one entry per reference while the forward map may keep a stale entry for
             // the old entity.
-            if (this.internalDictionary1.ContainsKey(value))
+            if (this.reverseDictionary.ContainsKey(value))
             {
-                this.internalDictionary1.Remove(value);
+                this.reverseDictionary.Remove(value);
             }
-            this.internalDictionary1.Add(value, key);
+            this.reverseDictionary.Add(value, key);
         }
 
         public bool ContainsKey(EntityType key)
@@ -55,9 +55,9 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             // The reverse entry goes only while it still points to this entity, so a reference
             // remapped to another entity keeps that entity's entry.
             EntityType mappedEntity;
-            if (this.internalDictionary1.TryGetValue(value, out mappedEntity) && mappedEntity.Equals(key))
+            if (this.reverseDictionary.TryGetValue(value, out mappedEntity) && mappedEntity.Equals(key))
             {
-                result = this.internalDictionary1.Remove(value);
+                result = this.reverseDictionary.Remove(value);
             }
 
             return result;
@@ -99,7 +99,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             {
                 this.RemoveOldPairs(key, value);
                 this.internalDictionary[key] = value;
-                this.internalDictionary1[value] = key;
+                this.reverseDictionary[value] = key;
             }
         }
 
@@ -110,9 +110,9 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
         {
             get
             {
-                if (this.internalDictionary1.ContainsKey(objRef))
+                if (this.reverseDictionary.ContainsKey(objRef))
                 {
-                    return this.internalDictionary1[objRef];
+                    return this.reverseDictionary[objRef];
                 }
                 else
                 {
@@ -122,7 +122,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             set
             {
                 this.RemoveOldPairs(value, objRef);
-                this.internalDictionary1[objRef] = value;
+                this.reverseDictionary[objRef] = value;
                 this.internalDictionary[value] = objRef;
             }
         }
@@ -138,9 +138,9 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             {
                 this.Remove(key);
             }
-            if (this.internalDictionary1.ContainsKey(value))
+            if (this.reverseDictionary.ContainsKey(value))
             {
-                this.Remove(this.internalDictionary1[value]);
+                this.Remove(this.reverseDictionary[value]);
             }
         }
 
@@ -154,7 +154,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
         public void Clear()
         {
             this.internalDictionary.Clear();
-            this.internalDictionary1.Clear();
+            this.reverseDictionary.Clear();
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
         /// Dictionary to link ObjectReferences to their Entities
         /// </summary>
         private Dictionary<ObjectReference, EntityType>
-            internalDictionary1 = new Dictionary<ObjectReference, EntityType>();
+            reverseDictionary = new Dictionary<ObjectReference, EntityType>();
 
     }
 }

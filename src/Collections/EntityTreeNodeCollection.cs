@@ -100,13 +100,13 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
 
             if (newEntity != null)
             {
-                ElementCheckResult aced = SourceCollection.CheckAdd(newEntity);
+                ElementCheckResult checkResult = SourceCollection.CheckAdd(newEntity);
 
                 // The error is shown only for an entity not yet in the list whose check fails. An
                 // entity already in the list is just selected for editing.
-                if (!SourceCollection.Contains(newEntity) && !aced)
+                if (!SourceCollection.Contains(newEntity) && !checkResult)
                 {
-                    EntityTreeNodeBase.SubmitDisplayAddErrorMessage(aced.Message);
+                    EntityTreeNodeBase.SubmitDisplayAddErrorMessage(checkResult.Message);
                     return;
                 }
                 if (!SourceCollection.Contains(newEntity))
@@ -123,8 +123,8 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             // entity to delete.
             TreeNodeType tn = (sender as IGuiCommand).Tag as TreeNodeType;
             EntityType deleteEntity = tn.Tag as EntityType;
-            ElementCheckResult aced = SourceCollection.CheckRemove(deleteEntity);
-            if (aced)
+            ElementCheckResult checkResult = SourceCollection.CheckRemove(deleteEntity);
+            if (checkResult)
             {
                 Cursor.Current = Cursors.WaitCursor;
                 Cursor.Show();
@@ -150,7 +150,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             }
             else
             {
-                EntityTreeNodeBase.SubmitDisplayDeleteErrorMessage(aced.Message);
+                EntityTreeNodeBase.SubmitDisplayDeleteErrorMessage(checkResult.Message);
             }
         }
 

@@ -158,7 +158,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                 if (expanding || CollectionParentTreeNode.IsExpanded)
                 {
                     WasChanged = false;
-                    bool oldEvents = false;
+                    bool wasAttached = false;
                     DevExpress.XtraTreeList.TreeList treelist = null;
                     if (CollectionParentTreeNode != null)
                     {
@@ -179,31 +179,31 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                             // The handler is detached while nodes are rebuilt so list events
                             // raised during the rebuild are not handled again; it is reattached in
                             // the finally block only if it was attached before.
-                            oldEvents = SourceCollection.IsIncludedInEventHandlerList(SourceCollectionListChanged);
+                            wasAttached = SourceCollection.IsIncludedInEventHandlerList(SourceCollectionListChanged);
                             SourceCollection.ListChanged -= SourceCollectionListChanged;
                             TreeNodeTypeList.Clear();
                             filteredSourceCollection.GetEnumerator();
                             for (int i = 0; i < filteredSourceCollection.Count; i++)
                             {
-                                EntityType entityType = filteredSourceCollection[i];
+                                EntityType entity = filteredSourceCollection[i];
                                 // The entity passed as addedEntity is skipped here, so no node is
                                 // placed for it in this pass. Callers that only want a full
                                 // refresh pass default(EntityType).
-                                if (!entityType.Equals(addedEntity))
+                                if (!entity.Equals(addedEntity))
                                 {
                                     TreeNodeType tn = null;
 
                                     // ContainedTreeNodes may map an entity to null when it was
                                     // recorded while the branch was collapsed; a null entry is
                                     // treated like a missing one and a new node is created.
-                                    if (ContainedTreeNodes.ContainsKey(entityType))
+                                    if (ContainedTreeNodes.ContainsKey(entity))
                                     {
-                                        tn = ContainedTreeNodes[entityType];
+                                        tn = ContainedTreeNodes[entity];
                                     }
 
                                     if (tn == null)
                                     {
-                                        tn = this.AddTreeNodeForEntityWithoutSynchronize(entityType);
+                                        tn = this.AddTreeNodeForEntityWithoutSynchronize(entity);
                                         tn.updateGuid = newGuid;
                                     }
                                     else
@@ -251,7 +251,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                     }
                     finally
                     {
-                        if ((SourceCollection != null) && (oldEvents))
+                        if ((SourceCollection != null) && (wasAttached))
                         {
                             SourceCollection.ListChanged += SourceCollectionListChanged;
                         }
@@ -369,10 +369,10 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                             // list when it passes the filter; its node goes to the same place among
                             // the filtered nodes.
                             UpdateFilteredSourceCollection(new ArrayList() { entityListChangedEventArgs.NewEntity as EntityType }, null);
-                            EntityTreeNodeBase csCurrentParent = CollectionParentTreeNode;
+                            EntityTreeNodeBase insertParent = CollectionParentTreeNode;
                             if ((null == entityFilter) || entityFilter(entityListChangedEventArgs.NewEntity as EntityType))
                             {
-                                if (null == csCurrentParent)
+                                if (null == insertParent)
                                 {
                                     // A NewIndex of -1 means no position was given, so the node
                                     // is appended at the end.
@@ -386,7 +386,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 }
                                 else
                                 {
-                                    if (TreeNodeTypeList.Count == 0 || csCurrentParent.AllParentEntityTreeNodesAreExpanded)
+                                    if (TreeNodeTypeList.Count == 0 || insertParent.AllParentEntityTreeNodesAreExpanded)
                                     {
                                         if (entityListChangedEventArgs.NewIndex == -1)
                                         {
@@ -422,10 +422,10 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                                 UpdateFilteredSourceCollection(entityListChangedEventArgs.NewEntityList, null);
                                 entityList = entityListChangedEventArgs.NewEntityList.GetEnumerator();
 
-                                EntityTreeNodeBase tcCurrentParent = CollectionParentTreeNode;
-                                bool changeOrder = TreeNodeTypeList.Count == 0 || (tcCurrentParent != null && tcCurrentParent.AllParentEntityTreeNodesAreExpanded);
+                                EntityTreeNodeBase moveParent = CollectionParentTreeNode;
+                                bool changeOrder = TreeNodeTypeList.Count == 0 || (moveParent != null && moveParent.AllParentEntityTreeNodesAreExpanded);
                                 // set WasChanged-Property if the EntityTreeNodeCollection is not expanded
-                                if (tcCurrentParent != null && !changeOrder)
+                                if (moveParent != null && !changeOrder)
                                 {
                                     WasChanged = true;
                                 }
@@ -448,13 +448,13 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                             {
                                 filteredSourceCollection = sourceCollection;
                             }
-                            EntityTreeNodeBase defCurParent = CollectionParentTreeNode;
+                            EntityTreeNodeBase resetParent = CollectionParentTreeNode;
                             // When the branch is visible, its nodes are removed and
                             // ContainedTreeNodes is cleared so every node is recreated in the
                             // forced rebuild; when it is collapsed, only WasChanged is set and the
                             // rebuild waits for expansion.
-                            bool sortekk2 = TreeNodeTypeList.Count == 0 || (defCurParent != null && defCurParent.AllParentEntityTreeNodesAreExpanded);
-                            if (sortekk2)
+                            bool rebuild = TreeNodeTypeList.Count == 0 || (resetParent != null && resetParent.AllParentEntityTreeNodesAreExpanded);
+                            if (rebuild)
                             {
                                 WasChanged = true;
                                 foreach (TreeNodeType tn in TreeNodeTypeList.ToArray())

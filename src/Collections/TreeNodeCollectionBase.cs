@@ -400,7 +400,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                     myTreeList.BeginUpdate();
                 }
             }
-            bool suppressEvents = false;
+            bool wasAttached = false;
             try
             {
                 Guid updateGuid = Guid.NewGuid();
@@ -409,7 +409,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                 {
                     // The handler is re-added in finally only if it was subscribed on entry. So a
                     // synchronize never subscribes a collection that was not listening.
-                    suppressEvents = SourceCollection.IsIncludedInEventHandlerList(sourceCollectionChangedEventHandler);
+                    wasAttached = SourceCollection.IsIncludedInEventHandlerList(sourceCollectionChangedEventHandler);
                     sourceCollection.ListChanged -= sourceCollectionChangedEventHandler;
                     TreeNodeTypeList.Clear();
                     IEnumerator<EntityType> enumer = sourceCollection.GetEnumerator();
@@ -473,7 +473,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             }
             finally
             {
-                if (SourceCollection != null && suppressEvents)
+                if (SourceCollection != null && wasAttached)
                 {
                     SourceCollection.ListChanged += sourceCollectionChangedEventHandler;
                 }
