@@ -182,7 +182,6 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                             wasAttached = SourceCollection.IsIncludedInEventHandlerList(SourceCollectionListChanged);
                             SourceCollection.ListChanged -= SourceCollectionListChanged;
                             TreeNodeTypeList.Clear();
-                            filteredSourceCollection.GetEnumerator();
                             for (int i = 0; i < filteredSourceCollection.Count; i++)
                             {
                                 EntityType entity = filteredSourceCollection[i];

@@ -412,7 +412,6 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
                     wasAttached = SourceCollection.IsIncludedInEventHandlerList(sourceCollectionChangedEventHandler);
                     sourceCollection.ListChanged -= sourceCollectionChangedEventHandler;
                     TreeNodeTypeList.Clear();
-                    IEnumerator<EntityType> enumer = sourceCollection.GetEnumerator();
                     // The source list is walked in order, so TreeNodeTypeList ends up in source
                     // order. addedEntity is skipped because the caller adds its node itself.
                     for (int i = 0; i < sourceCollection.Count; ++i)

@@ -915,7 +915,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Core
           {
             // Cut removes the element from its place, so it uses the same delete check plus the
             // lock check as CanDelete.
-            canCut = !baseElement.IsLocked && (bool)baseElement.CheckDelete();
+            canCut = !baseElement.IsLocked && baseElement.CheckDelete();
           }
         }
         return canCut;
@@ -945,7 +945,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Core
           {
             // Paste writes into the target element, so it must be unlocked and its synchronized
             // properties writable.
-            canPaste = !baseElement.IsLocked && (bool)baseElement.CheckIsSynchronizedPropertyWritable();
+            canPaste = !baseElement.IsLocked && baseElement.CheckIsSynchronizedPropertyWritable();
           }
         }
         return canPaste;
@@ -974,7 +974,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Core
           if (namedEntity != null)
           {
             // Renaming is probed by checking whether the current name could be set again.
-            canRename = !namedEntity.IsLocked && (bool)namedEntity.CheckSetName(namedEntity.Name);
+            canRename = !namedEntity.IsLocked && namedEntity.CheckSetName(namedEntity.Name);
           }
         }
         return canRename;
@@ -1002,7 +1002,7 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Core
           BaseElement baseElement = Tag as BaseElement;
           if (baseElement != null)
           {
-            canDelete = !baseElement.IsLocked && (bool)baseElement.CheckDelete();
+            canDelete = !baseElement.IsLocked && baseElement.CheckDelete();
           }
         }
         return canDelete;
