@@ -40,8 +40,8 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Core
         private IGuiCommand helpGuiCommand;
 
         /// <summary>
-        /// Not read or written anywhere in the code shown here; it stays Guid.Empty unless other
-        /// code sets it.
+        /// Stamped by each synchronize pass of the node's collection; a node that doesn't carry the
+        /// pass's value afterwards is no longer in the list and is removed.
         /// </summary>
         internal Guid updateGuid = Guid.Empty;
 
