@@ -14,7 +14,7 @@ using Xunit;
 namespace torneTec.SystemDesk.Tests
 {
     /// <summary>
-    /// Jobs 10 and 11: copy, cut and paste, and drag and drop.
+    /// Copy, cut and paste, and drag and drop.
     /// </summary>
     public class ClipboardTests : HostTest
     {

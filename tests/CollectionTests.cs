@@ -11,8 +11,8 @@ using Xunit;
 namespace torneTec.SystemDesk.Tests
 {
     /// <summary>
-    /// Jobs 2 to 6 and 12: subtrees filled from entity lists and kept in step with them, and the
-    /// add, delete and move commands.
+    /// Subtrees filled from entity lists and kept in step with them, and the add, delete and move
+    /// commands.
     /// </summary>
     public class CollectionTests : HostTest
     {

@@ -8,8 +8,7 @@ using Xunit;
 namespace torneTec.SystemDesk.Tests
 {
     /// <summary>
-    /// Jobs 16 and 17, copy names and error reports, and the checks of the entity model that the
-    /// commands rest on.
+    /// Copy names and error reports, and the checks of the entity model that the commands rest on.
     /// </summary>
     public class ModelTests : HostTest
     {

@@ -14,8 +14,7 @@ using Xunit;
 namespace torneTec.SystemDesk.Tests
 {
     /// <summary>
-    /// Jobs 1, 7, 8, 9, 13, 14 and 15: a node's text and icon, rename, context menu, double
-    /// click, sorting, locate and help.
+    /// A node's text and icon, rename, context menu, double click, sorting, locate and help.
     /// </summary>
     public class NodeTests : HostTest
     {
